@@ -1,0 +1,9 @@
+namespace TidSozluk;
+
+public partial class AppShell : Shell
+{
+    public AppShell()
+    {
+        InitializeComponent();
+    }
+}

@@ -30,7 +30,7 @@ public sealed class Started : IDisposable
         var root = AppContext.BaseDirectory;
         while (!Directory.Exists(Path.Combine(root, "stubs")))
             root = Path.GetDirectoryName(root)!;
-        server = Process.Start("dotnet", $"run --no-build --project {Path.Combine(root, "stubs", "Server")} -- --urls {Server}");
+        server = Process.Start("dotnet", $"run --no-build --project \"{Path.Combine(root, "stubs", "Server")}\" -- --urls {Server}");
         using var client = new HttpClient();
         for (var tries = 0; !client.GetAsync($"{Server}/Home/GetAllCategory").ContinueWith(answer => answer.IsCompletedSuccessfully).Result; tries++)
         {

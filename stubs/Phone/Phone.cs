@@ -19,7 +19,6 @@ public class Phone : SynchronizationContext, IDispatcherProvider, IDispatcher, I
     int operations;
 
     public required Func<Page, AlertArguments, Task<bool>> ShowAlert { get; init; }
-    public Window Window { get; private set; } = null!;
 
     /// <summary>Starts the app: its window is created and shown as on the phone.</summary>
     public void Start(Func<MauiApp> createMauiApp) => Do(() =>
@@ -27,9 +26,9 @@ public class Phone : SynchronizationContext, IDispatcherProvider, IDispatcher, I
         DispatcherProvider.SetCurrent(this);
         services = createMauiApp().Services;
         var context = new MauiContext(this);
-        Window = (Window)services.GetRequiredService<IApplication>().CreateWindow(new ActivationState(context));
-        Attach(new WindowStandIn(), Window, context);
-        var shell = (Shell)Window.Page!;
+        var window = (Window)services.GetRequiredService<IApplication>().CreateWindow(new ActivationState(context));
+        Attach(new WindowStandIn(), window, context);
+        var shell = (Shell)window.Page!;
         var pages = shell.Items.SelectMany(item => item.Items).SelectMany(section => section.Items);
         foreach (var page in pages.Select(content => (Page)content.Content).Prepend<Page>(shell))
         {
@@ -44,7 +43,7 @@ public class Phone : SynchronizationContext, IDispatcherProvider, IDispatcher, I
         var current = shown.Content;
         shown.Content = null;
         shown.Content = current;
-        ((IWindow)Window).Created();
+        ((IWindow)window).Created();
     });
 
     public Page Page => Shell.Current.CurrentPage;

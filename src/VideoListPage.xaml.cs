@@ -78,7 +78,9 @@ public partial class VideoListPage : IRecipient<VideoSearchResultsMessage>
 
     private static async Task OpenVideo(string url)
     {
-        await Shell.Current.GoToAsync($"///VideoPage?videoUrl={url}");
+        // Shell unescapes a query value twice on its way to the QueryProperty, so the URL is escaped
+        // twice to reach VideoPage whole, its own query, '&' and '%' included.
+        await Shell.Current.GoToAsync($"///VideoPage?videoUrl={Uri.EscapeDataString(Uri.EscapeDataString(url))}");
     }
 
     private async void VideoListPage_OnAppearing(object? sender, EventArgs e)

@@ -2,6 +2,7 @@ using System.Diagnostics;
 using System.Net;
 using CommunityToolkit.Maui.Core.Primitives;
 using CommunityToolkit.Maui.Views;
+using CommunityToolkit.Mvvm.Messaging;
 using Microsoft.Maui.Controls;
 using TidSozluk.Phone;
 using Xunit;
@@ -120,6 +121,15 @@ public class AppTests
         Assert.Equal(MediaElementState.Paused, video.CurrentState);
         Assert.True(video.ShouldShowPlaybackControls);
         Assert.Null(video.Source);
+    }
+
+    [Fact]
+    public void Row_tap_hands_a_video_url_with_its_own_query_to_the_video_page_whole()
+    {
+        const string url = "http://127.0.0.1:5081/Media/mavi.m3u8?a=1&b=%2F";
+        phone.Do(() => WeakReferenceMessenger.Default.Send(new VideoSearchResultsMessage([new() { Word = "Mavi", VideoUrls = [url] }])));
+        phone.Tap(phone.Rows()[0]);
+        Assert.Equal("http://127.0.0.1:12345/hls/" + Uri.EscapeDataString(url), phone.Find<MediaElement>()!.Source?.ToString());
     }
 
     [Fact]

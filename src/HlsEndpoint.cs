@@ -10,7 +10,7 @@ namespace TidSozluk;
 /// </summary>
 public static class HlsEndpoint
 {
-    const string Prefix = "http://127.0.0.1:12345/hls/";
+    public const string Prefix = "http://127.0.0.1:12345/hls/";
 
     public static void Start()
     {

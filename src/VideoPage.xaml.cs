@@ -59,7 +59,7 @@ namespace TidSozluk
         {
             // Escaping turns the whole VideoUrl, slashes included, into one path segment on the
             // local HLS endpoint. A null VideoUrl makes EscapeDataString throw.
-            var localUrl = $"http://127.0.0.1:12345/hls/{Uri.EscapeDataString(VideoUrl)}";
+            var localUrl = $"{HlsEndpoint.Prefix}{Uri.EscapeDataString(VideoUrl)}";
             MediaElement.Source = CommunityToolkit.Maui.Views.MediaSource.FromUri(localUrl);
             MediaElement.SeekTo(TimeSpan.Zero);
             MediaElement.Play();
